@@ -44,7 +44,7 @@ namespace OutputSMS
             msg_config = RemoveChars(msg_config, '\u001A', '\u001B');
 
             // check for empty values      
-            if (string.IsNullOrEmpty(port_config) || string.IsNullOrEmpty(baud_config.ToString()) || string.IsNullOrEmpty(mobile_config) || string.IsNullOrEmpty(msg_config))
+            if (string.IsNullOrEmpty(port_config) || string.IsNullOrEmpty(baud_config) || string.IsNullOrEmpty(mobile_config) || string.IsNullOrEmpty(msg_config))
             {
                 Console.WriteLine("ERROR : Parameter missing");
                 return;
@@ -60,9 +60,6 @@ namespace OutputSMS
             // create SerialPort class
             SerialPort serialPort = new SerialPort();
             serialPort.PortName = port_config;
-            // A baud value that is not a number throws here, outside the try block, so it ends the
-            // program without the ERROR line.
-            serialPort.BaudRate = Convert.ToInt32(baud_config);
 
             // check if serial port is already opened
             if (serialPort.IsOpen)
@@ -73,6 +70,8 @@ namespace OutputSMS
 
             try
             {
+                serialPort.BaudRate = Convert.ToInt32(baud_config);
+
                 // open serial port       
                 serialPort.Open();
                 if (serialPort.IsOpen)

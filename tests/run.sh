@@ -27,6 +27,12 @@ check "all four arguments override the settings" \
 check "an empty number keeps the setting" \
     'modem on /dev/ttyUSB0 at 9600 baud: SMS to "+15550100": "Hi"' $modem mono $exe "" "Hi"
 check "a port that is not there" 'ERROR : Port Not Available' $modem mono $exe "" "" /dev/ttyUSB9
+nobaud=$(mktemp -d)
+cp $exe $nobaud && sed '/"baudrate"/d' $exe.config > $nobaud/OutputSMS.exe.config
+check "no baud rate in the settings or the arguments" 'ERROR : Parameter missing' $modem mono $nobaud/OutputSMS.exe
+rm -r $nobaud
+check "a baud rate that is not a number" 'ERROR : Input string was not in a correct format.' \
+    $modem mono $exe "" "" "" fast
 
 echo "$passed passed, $failed failed"
 [ "$failed" == 0 ]
