@@ -102,7 +102,7 @@ namespace OutputSMS
             }
             catch (Exception err)
             {
-                Console.WriteLine("ERROR : " + err.Message.ToString());
+                Console.WriteLine("ERROR : " + err.Message);
             }
         }
 
