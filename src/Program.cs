@@ -115,7 +115,7 @@ namespace OutputSMS
 
             foreach (char c in chars)
             {
-                // A null or empty chars array leaves the value unchanged.
+                // An empty chars array leaves the value unchanged.
                 value = value.Replace(c.ToString(), string.Empty);
             }
 
